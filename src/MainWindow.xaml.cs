@@ -23,6 +23,7 @@ namespace Basalty_WPF
         private static string pathDirectory = $@"{pathLoad}folder\last-version-main\";
         private static string pathMinecraft;
         private readonly string oldName = "oldBasalty.exe";
+        private readonly string runKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
         private async void GetPathMinecraft()
         {
             await Task.Run(() =>
@@ -41,6 +42,7 @@ namespace Basalty_WPF
             CheckStartDirectory(pathDirectory, pathMinecraft);
             Git.TryDelete(oldName);
             GetPathMinecraft();
+            checkUpdateWithWindows.IsChecked = Registry.CurrentUser.OpenSubKey(runKey)?.GetValue("Basalty") != null;
         }
 
         private void Fabric_Click(object sender, RoutedEventArgs e)
@@ -195,6 +197,21 @@ namespace Basalty_WPF
         private void UI_MainWindow_Closed(object sender, EventArgs e)
         {
             Check.WritePathMinecraft(pathLoad, UI_pathMinecraft.Text);
+        }
+
+        private void checkUpdateWithWindows_Click(object sender, RoutedEventArgs e)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(runKey))
+            {
+                if (checkUpdateWithWindows.IsChecked == true)
+                {
+                    key.SetValue("Basalty", Process.GetCurrentProcess().MainModule.FileName);
+                }
+                else
+                {
+                    key.DeleteValue("Basalty", false);
+                }
+            }
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
