@@ -85,6 +85,7 @@ namespace Basalty_WPF
                 catch (Exception e)
                 {
                     MessageBox.Show($"Ошибка при скачивании версии.\n\n{e}");
+                    throw;
                 }
             }
         }
@@ -283,7 +284,7 @@ namespace Basalty_WPF
         /// <returns></returns>
         public static bool HaventFabric(string pathMinecraft)
         {
-            return !Directory.GetDirectories($@"{pathMinecraft}\versions\").ToList().Any(f => Regex.IsMatch(f, @".*fabric.*1\.19"));
+            return !Directory.Exists($@"{pathMinecraft}\versions\") || !Directory.GetDirectories($@"{pathMinecraft}\versions\").ToList().Any(f => Regex.IsMatch(f, @".*fabric.*1\.19"));
         }
     }
 }

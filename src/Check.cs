@@ -24,7 +24,7 @@ namespace Basalty_WPF
         {
             if (Directory.Exists(pathLoad))
             {
-                File.WriteAllText(BasaltyVersion.GetValidLink(pathLoad) + "Version.txt", BasaltyVersion.GetValidLink(version));
+                File.WriteAllText(BasaltyVersion.GetValidLink(pathLoad) + "Version.txt", version);
             }
         }
         /// <summary>

@@ -13,10 +13,14 @@ namespace Basalty_WPF
         {
             await Task.Run(() =>
             {
-                if (File.Exists(path))
+                try
                 {
-                    File.Delete(path);
+                    if (File.Exists(path))
+                    {
+                        File.Delete(path);
+                    }
                 }
+                catch { }
                 while (File.Exists(path))
                 {
                     Thread.Sleep(500);
@@ -42,7 +46,7 @@ namespace Basalty_WPF
             string pathToDirectory = BasaltyVersion.GetValidLink(BasaltyVersion.GetUnusedDirectoryName(userLoad + "folder"));
             DownloadNumberVersion(userLoad, unusedFileNameZip);
             BasaltyVersion.ZipExtract(pathToZip, pathToDirectory);
-            bool result =
+            bool result = File.Exists($@"{pathToDirectory}check-version-main\version.txt") &&
                 !(version.Equals(File.ReadAllText($@"{pathToDirectory}check-version-main\version.txt")));
             BasaltyVersion.DeleteUploaded(pathToZip, pathToDirectory);
             return result;

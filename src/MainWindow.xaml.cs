@@ -100,6 +100,7 @@ namespace Basalty_WPF
                     }
                     else
                     {
+                        (sender as Button).IsEnabled = true;
                         return;
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Basalty_WPF;
@@ -25,6 +26,12 @@ public class JobTests : IDisposable
     {
         string old = Make("oldBasalty.exe");
         Git.TryDelete(old);
+        Assert.True(SpinWait.SpinUntil(() => !File.Exists(old), 5000));
+        Make("oldBasalty.exe");
+        Process.Start("chattr", "+i " + old.Replace("\\", "/")).WaitForExit();
+        Git.TryDelete(old);
+        Thread.Sleep(1000);
+        Process.Start("chattr", "-i " + old.Replace("\\", "/")).WaitForExit();
         Assert.True(SpinWait.SpinUntil(() => !File.Exists(old), 5000));
     }
 
@@ -65,6 +72,7 @@ public class JobTests : IDisposable
     [Fact]
     public void InstallAndFabricNeedTheVersionAndFabricFolders()
     {
+        Assert.True(BasaltyVersion.HaventFabric(dir));
         Directory.CreateDirectory(dir + "versions/1.18");
         Assert.True(BasaltyVersion.HaventVersion(dir));
         Assert.True(BasaltyVersion.HaventFabric(dir));
@@ -81,5 +89,7 @@ public class JobTests : IDisposable
         Assert.Equal("lastBasalty(2).zip", BasaltyVersion.GetUnusedFileName("lastBasalty.zip", dir));
         Directory.CreateDirectory(dir + "folder");
         Assert.Equal(dir + "folder(1)", BasaltyVersion.GetUnusedDirectoryName(dir + "folder"));
+        Check.WriteVersion(dir, "2");
+        Assert.Equal("2", Check.ReadVersion(dir, "1"));
     }
 }
