@@ -210,9 +210,9 @@ namespace Basalty_WPF
         /// <summary>
         /// Parses the mods in the folder and adds them to the list
         /// </summary>
-        /// <param name="sender"></param>
+        /// <param name="listBox"></param>
         /// <param name="directory">downloads folder</param>
-        public static void AddModsInList(object sender, string directory)
+        public static void AddModsInList(ListBox listBox, string directory)
         {
             List<string> mods = new List<string>();
             Directory.GetFiles($"{directory}mods\\").ToList().ForEach(f =>
@@ -221,15 +221,15 @@ namespace Basalty_WPF
             });
             foreach (string mod in mods)
             {
-                (sender as ListBox).Items.Add(new CheckBox() { Content = mod, IsChecked = true});
+                listBox.Items.Add(new CheckBox() { Content = mod, IsChecked = true});
             }
         }
         /// <summary>
         /// Parses the resoursepacks in the folder and adds them to the list
         /// </summary>
-        /// <param name="sender"></param>
+        /// <param name="listBox"></param>
         /// <param name="directory">downloads folder</param>
-        public static void AddResourcesInList(object sender, string directory)
+        public static void AddResourcesInList(ListBox listBox, string directory)
         {
             List<string> resources = new List<string>();
             Directory.GetFiles($"{directory}resourcepacks\\").ToList().ForEach(f =>
@@ -238,7 +238,7 @@ namespace Basalty_WPF
             });
             foreach (string res in resources)
             {
-                (sender as ListBox).Items.Add(new CheckBox() { Content = res, IsChecked = true});
+                listBox.Items.Add(new CheckBox() { Content = res, IsChecked = true});
             }
         }
 
