@@ -10,7 +10,7 @@ namespace Basalty_WPF
         /// </summary>
         public static void Java()
         {
-            if (!Directory.Exists($"C:\\Program Files\\Java"))
+            if (!Directory.Exists("C:\\Program Files\\Java"))
             {
                 MessageBox.Show("Установите Java 18, если у вас её нет", "Установщик не нашел Java!");
             }

@@ -47,7 +47,7 @@ namespace Basalty_WPF
             DownloadNumberVersion(userLoad, unusedFileNameZip);
             BasaltyVersion.ZipExtract(pathToZip, pathToDirectory);
             bool result = File.Exists($@"{pathToDirectory}check-version-main\version.txt") &&
-                !(version.Equals(File.ReadAllText($@"{pathToDirectory}check-version-main\version.txt")));
+                !version.Equals(File.ReadAllText($@"{pathToDirectory}check-version-main\version.txt"));
             BasaltyVersion.DeleteUploaded(pathToZip, pathToDirectory);
             return result;
         }

@@ -19,7 +19,7 @@ namespace Basalty_WPF
     {
         private readonly string version = "2";
         private static string pathLoad = 
-            $@"{BasaltyVersion.GetValidLink($"C:\\Users\\{Environment.UserName}\\Downloads\\Basalty")}";
+            BasaltyVersion.GetValidLink($"C:\\Users\\{Environment.UserName}\\Downloads\\Basalty");
         private static string pathDirectory = $@"{pathLoad}folder\last-version-main\";
         private static string pathMinecraft;
         private readonly string oldName = "oldBasalty.exe";
@@ -106,8 +106,8 @@ namespace Basalty_WPF
                 }
                 if (Git.NotCurrentVersion(version) || !Directory.Exists(pathDirectory))
                 {
-                    textAboveCheckVersion.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 0, 0));
-                    textAboveCheckVersion.Text = $"Загрузка...";
+                    textAboveCheckVersion.Foreground = new SolidColorBrush(Color.FromRgb(0, 0, 0));
+                    textAboveCheckVersion.Text = "Загрузка...";
                     UI_InstallButton.IsEnabled = false;
                     await Task.Run(() =>
                     {
@@ -122,7 +122,7 @@ namespace Basalty_WPF
                     Process.Start(pathDirectory + "Basalty.exe");
                     Close();
                 }
-                textAboveCheckVersion.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(50, 195, 105));
+                textAboveCheckVersion.Foreground = new SolidColorBrush(Color.FromRgb(50, 195, 105));
                 textAboveCheckVersion.Text = "Установлена актуальная версия!";
             }
             catch (Exception ex)
@@ -179,7 +179,7 @@ namespace Basalty_WPF
                         BasaltyVersion.DeleteOldResource(pathDirectory, pathMinecraft);
                         BasaltyVersion.AddResource(pathDirectory, pathMinecraft, notAddRes);
                     });
-                    textAboveCheckVersion.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(50, 195, 105));
+                    textAboveCheckVersion.Foreground = new SolidColorBrush(Color.FromRgb(50, 195, 105));
                     textAboveCheckVersion.Text = "Установка завершена!";
                 }
                 catch (Exception ex)
