@@ -6,11 +6,11 @@ using System.Threading;
 using Basalty_WPF;
 using Xunit;
 
-public class JobTests : IDisposable
+public class InstallerTests : IDisposable
 {
     private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + "\\";
 
-    public JobTests() => Directory.CreateDirectory(dir);
+    public InstallerTests() => Directory.CreateDirectory(dir);
 
     public void Dispose() => Directory.Delete(dir, true);
 
